@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Web;
+
+namespace Dallatix.TerrainGeneration
+{
+    internal static class CommonUtility
+    {
+        private const double DegreeLatitudeToKM = 111.12;
+
+        /// <summary>
+        /// Throws InvalidOperationException when called with no arguments.
+        /// </summary>
+        internal static double Average(params double[] nums) => nums.Average();
+
+        internal static Uri CreateGetRequestURI(string baseURI, IDictionary<string, string> paramDict)
+        {
+            UriBuilder uriBuilder = new UriBuilder(baseURI);
+            var query = HttpUtility.ParseQueryString(string.Empty);
+            foreach (var entry in paramDict)
+            {
+                query[entry.Key] = entry.Value;
+            }
+            uriBuilder.Query = query.ToString();
+            return uriBuilder.Uri;
+        }
+
+        internal static double DegToRadians(double deg) => (Math.PI * deg) / 180.0;
+
+        /// <summary>
+        /// Tuple elements bind by position, not name: a (top, bottom, right, left) argument puts
+        /// top in left and left in bottom. Width is then the longitude span times cos of the mean
+        /// latitude, and height is the latitude span, both in km.
+        /// </summary>
+        internal static (double, double) GetDimensions((double left, double top, double right, double bottom) boundingBox)
+        {
+            double width = DegreeLatitudeToKM * (boundingBox.right - boundingBox.bottom) * Math.Cos(DegToRadians(Average(boundingBox.left, boundingBox.top)));
+            double height = DegreeLatitudeToKM * (boundingBox.left - boundingBox.top);
+            return (width, height);
+        }
+
+        /// <summary>
+        /// Worked: R=1, G=134, B=160 gives 100000 * 0.1 - 10000 = 0 m.
+        /// </summary>
+        internal static double GetElevationFromMapBoxPixel(Color pixel) => -10000 + ((pixel.R * 256 * 256) + (pixel.G * 256) + pixel.B) * 0.1;
+
+        internal static double GetXTile(double lon, int zoomLevel) => ((lon + 180.0) / 360.0) * (1 << zoomLevel);
+
+        /// <summary>
+        /// Needs zoomLevel of at least 1. Latitude 0 at zoom 1 gives 1.0, the midline.
+        /// </summary>
+        internal static double GetYTile(double lat, int zoomLevel) => (1 - Math.Log(Math.Tan(DegToRadians(lat)) + 1 / Math.Cos(DegToRadians(lat))) / Math.PI) * (1 << (zoomLevel - 1));
+    }
+}
