@@ -27,8 +27,8 @@ namespace Dallatix.TerrainGeneration
         // Each tile retrieved from our API is 256x256 pixels
         internal const int TileDimension = 256;
 
-        // Our API gateway's endpoint
-        internal const string BaseEndPoint = "https://terrain-api.example/prod/";
+        // Our API gateway's endpoint, unless the environment variable TERRAIN_API_ENDPOINT names another
+        internal static readonly string BaseEndPoint = Environment.GetEnvironmentVariable("TERRAIN_API_ENDPOINT") ?? "https://terrain-api.example/prod/";
 
         // Names of resources added off the back of the API's endpoint
         internal const string SatelliteImageryResource = "/satellite_imagery";

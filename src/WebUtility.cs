@@ -29,7 +29,7 @@ namespace Dallatix.TerrainGeneration
         {
             // The coordinates are formatted with the current culture's ToString, so the query
             // values follow the machine's number format.
-            var uri = CommonUtility.CreateGetRequestURI("https://terrain-api.example/prod//satellite_imagery", new Dictionary<string, string>
+            var uri = CommonUtility.CreateGetRequestURI(Configurations.BaseEndPoint + Configurations.SatelliteImageryResource, new Dictionary<string, string>
             {
                 { "north", boundingBox.Item1.ToString() },
                 { "south", boundingBox.Item2.ToString() },
@@ -61,7 +61,7 @@ namespace Dallatix.TerrainGeneration
         private static async Task<MemoryStream> DownloadElevationTile(int x, int y, int zoomLevel)
         {
 
-            var uri = CommonUtility.CreateGetRequestURI("https://terrain-api.example/prod//elevation_tile", new Dictionary<string, string>
+            var uri = CommonUtility.CreateGetRequestURI(Configurations.BaseEndPoint + Configurations.ElevationTileResource, new Dictionary<string, string>
             {
                 { "zoom", zoomLevel.ToString() },
                 { "x", x.ToString() },
