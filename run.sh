@@ -1,6 +1,8 @@
 #!/usr/bin/env bash
 # bash run.sh test: builds the library, its stand-ins and tests, and runs the tests under Mono
 # against the terrain API stand-in.
+# bash run.sh example FIRST SECOND FOLDER: exports the mesh of the region between two "lat,lon"
+# corners to FOLDER (relative to this folder), with the library's example and the API stand-in.
 set -euo pipefail
 cd "$(dirname "$0")"
 
@@ -29,8 +31,14 @@ case "${1:-}" in
     mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" \
       tests/bin/Debug/net48/Dallatix.TerrainGeneration.Tests.dll
     ;;
+  example)
+    dotnet build example
+    dotnet build stubs/TerrainApi
+    start_api
+    mono example/bin/Debug/net48/Example.exe "$2" "$3" "$4"
+    ;;
   *)
-    echo "usage: bash run.sh test" >&2
+    echo "usage: bash run.sh test | bash run.sh example FIRST SECOND FOLDER" >&2
     exit 2
     ;;
 esac

@@ -215,12 +215,12 @@ namespace Dallatix.TerrainGeneration
 
         /// <summary>
         /// Writes mesh.obj, mesh.mtl and texture.png into an existing folder, replacing any files
-        /// with those names. Paths are joined with a backslash.
+        /// with those names.
         /// </summary>
         public void ExportToObj(string folderPath)
         {
             //Create mesh file
-            StreamWriter outFile = new StreamWriter(folderPath + "\\mesh.obj");
+            StreamWriter outFile = new StreamWriter(Path.Combine(folderPath, "mesh.obj"));
 
             //Specify material file to be linked to mesh
             outFile.WriteLine("mtllib mesh.mtl");
@@ -256,7 +256,7 @@ namespace Dallatix.TerrainGeneration
             outFile.Close();
 
             //Create the materials file
-            StreamWriter materialFile = new StreamWriter(folderPath + "\\mesh.mtl");
+            StreamWriter materialFile = new StreamWriter(Path.Combine(folderPath, "mesh.mtl"));
 
             //Add material properties 
             materialFile.WriteLine("newmtl rastMat");
@@ -267,7 +267,7 @@ namespace Dallatix.TerrainGeneration
             materialFile.Close();
 
              //Create image file
-             FileStream streamtoFile = new FileStream(folderPath + "\\texture.png", FileMode.Create);
+             FileStream streamtoFile = new FileStream(Path.Combine(folderPath, "texture.png"), FileMode.Create);
 
             //Write image to file
             SatelliteImagery.WriteTo(streamtoFile);

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -27,6 +28,29 @@ namespace Dallatix.TerrainGeneration.Tests
         public async Task GenerateTerrain_DeepOceanRegionThrows()
         {
             await Assert.ThrowsAsync<ArgumentException>(() => TerrainGenerator.GenerateTerrain("0.010,-90.000", "0.014,-89.996"));
+        }
+
+        [Fact]
+        public async Task ExportToObj_WritesMeshMaterialAndTexture()
+        {
+            var mesh = await TerrainGenerator.GenerateTerrain("0.010,10.000", "0.014,10.004");
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+
+            mesh.ExportToObj(folder);
+
+            var obj = File.ReadAllLines(Path.Combine(folder, "mesh.obj"));
+            Assert.Equal(new[] { "mtllib mesh.mtl", "usemtl rastMat" }, obj.Take(2));
+            Assert.Equal(mesh.Points.Count, obj.Count(l => l.StartsWith("v ")));
+            Assert.Equal(mesh.TexturePoints.Count, obj.Count(l => l.StartsWith("vt ")));
+            Assert.Equal(new[] { "vn 1 0 0" }, obj.Where(l => l.StartsWith("vn ")));
+            var faces = obj.Where(l => l.StartsWith("f ")).ToList();
+            var t = mesh.Triangles[0];
+            Assert.Equal(mesh.Triangles.Count, faces.Count);
+            Assert.Equal($"f {t.v1 + 1}/{t.t1 + 1}/1 {t.v2 + 1}/{t.t2 + 1}/1 {t.v3 + 1}/{t.t3 + 1}/1", faces[0]);
+            Assert.Equal(new[] { "newmtl rastMat", "map_Kd texture.png" }, File.ReadAllLines(Path.Combine(folder, "mesh.mtl")));
+            Assert.Equal(mesh.SatelliteImagery.ToArray(), File.ReadAllBytes(Path.Combine(folder, "texture.png")));
+            Directory.Delete(folder, true);
         }
     }
 }
