@@ -423,18 +423,18 @@ namespace Dallatix.TerrainGeneration
             // SelectedIndex is bound straight to tilesetSelection, so this list order must follow
             // the numeric values of eTilesets.
             tilesetNames.Add(CustomTileSource.GetTilesetTitle(CustomTileSource.eTilesets.ROADS_TILESET));
-            tilesetNames.Add(CustomTileSource.GetTilesetTitle(CustomTileSource.eTilesets.SATELLITE_TILESET));
             tilesetNames.Add(CustomTileSource.GetTilesetTitle(CustomTileSource.eTilesets.SATELLITE_ROADS_TILESET));
             tilesetNames.Add(CustomTileSource.GetTilesetTitle(CustomTileSource.eTilesets.OUTDOORS_TILESET));
+            tilesetNames.Add(CustomTileSource.GetTilesetTitle(CustomTileSource.eTilesets.SATELLITE_TILESET));
 
             if (tgm != null) {
                 rectHeight = $"{tgm.rectHeight}";
                 rectWidth = $"{tgm.rectWidth}";
 
                 // Both strings come from the same numeric formatting, so a preset is looked for
-                // only when the stored height equals the stored width; otherwise the field default
-                // stays selected. CUSTOM yields 0 from GetRegionSizeVal, so a stored size of 0
-                // also selects CUSTOM.
+                // only when the stored height equals the stored width; otherwise CUSTOM is
+                // selected. CUSTOM yields 0 from GetRegionSizeVal, so a stored size of 0 also
+                // selects CUSTOM.
                 if (rectHeight == rectWidth)
                 {
                     bool foundsize = false;
@@ -450,6 +450,10 @@ namespace Dallatix.TerrainGeneration
                     {
                         regionSizeSelection = eRegionSizes.CUSTOM;
                     }
+                }
+                else
+                {
+                    regionSizeSelection = eRegionSizes.CUSTOM;
                 }
             }
             
