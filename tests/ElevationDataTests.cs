@@ -19,10 +19,6 @@ namespace Dallatix.TerrainGeneration.Tests
             Assert.Equal(0.0, CommonUtility.GetElevationFromMapBoxPixel(Color.FromArgb(1, 134, 160)), 9);
         }
 
-        private static double Longitude(int zoom, double xTile) => xTile / (1 << zoom) * 360 - 180;
-
-        private static double Latitude(int zoom, double yTile) => Math.Atan(Math.Sinh(Math.PI * (1 - 2 * yTile / (1 << zoom)))) * 180 / Math.PI;
-
         // The pixel at column x and row y of the whole 512 x 512 grid encodes x + 1000 y tenths of a metre.
         private static double Encoded(int x, int y) => -10000 + (x + 1000 * y) * 0.1;
 
@@ -50,7 +46,7 @@ namespace Dallatix.TerrainGeneration.Tests
             }
 
             // Margins: 32 pixels at the top, 96 at the bottom, 128 on the right and 64 on the left.
-            var box = (Latitude(zoom, y0 + 0.125), Latitude(zoom, y0 + 1.625), Longitude(zoom, x0 + 1.5), Longitude(zoom, x0 + 0.25));
+            var box = (TerrainApi.TileLatitude(zoom, y0 + 0.125), TerrainApi.TileLatitude(zoom, y0 + 1.625), TerrainApi.TileLongitude(zoom, x0 + 1.5), TerrainApi.TileLongitude(zoom, x0 + 0.25));
             var points = new ElevationData(tiles, box, zoom, 256, Configurations.PixelDecoder).ComputePoints();
 
             Assert.Equal(320, points.Count(p => p.Item2 == points[0].Item2));

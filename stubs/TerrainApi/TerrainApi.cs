@@ -26,9 +26,9 @@ namespace Dallatix.TerrainGeneration
         private const double DeepOcean = -1000;
         private const int TileSize = 256;
 
-        private static double TileLongitude(int zoom, double x) => x / (1 << zoom) * 360 - 180;
+        public static double TileLongitude(int zoom, double x) => x / (1 << zoom) * 360 - 180;
 
-        private static double TileLatitude(int zoom, double y) => Math.Atan(Math.Sinh(Math.PI * (1 - 2 * y / (1 << zoom)))) * 180 / Math.PI;
+        public static double TileLatitude(int zoom, double y) => Math.Atan(Math.Sinh(Math.PI * (1 - 2 * y / (1 << zoom)))) * 180 / Math.PI;
 
         // Terrain-RGB: height = -10000 + (R * 65536 + G * 256 + B) * 0.1
         private static Color EncodeHeight(double height)
