@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -73,13 +74,13 @@ namespace Dallatix.TerrainGeneration
         /// <returns>Returns a bounding box (N, S, E, W)</returns>
         public static (double, double, double, double) ConvertToBoundingBox(string firstCoordinate, string secondCoordinate)
         {
-            // Each string must hold "lat,lon". A string without a comma throws
-            // IndexOutOfRangeException, and double.Parse uses the current culture.
+            // Each string must hold "lat,lon", with '.' as the decimal point whatever the current
+            // culture. A string without a comma throws IndexOutOfRangeException.
             var firstSplit = firstCoordinate.Split(',');
             var secondSplit = secondCoordinate.Split(',');
 
-            var latitudes = new double[] { double.Parse(firstSplit[0].Trim()), double.Parse(secondSplit[0].Trim()) };
-            var longitudes = new double[] { double.Parse(firstSplit[1].Trim()), double.Parse(secondSplit[1].Trim()) };
+            var latitudes = new double[] { double.Parse(firstSplit[0].Trim(), CultureInfo.InvariantCulture), double.Parse(secondSplit[0].Trim(), CultureInfo.InvariantCulture) };
+            var longitudes = new double[] { double.Parse(firstSplit[1].Trim(), CultureInfo.InvariantCulture), double.Parse(secondSplit[1].Trim(), CultureInfo.InvariantCulture) };
 
 
             // The corners may come in either order, because max and min sort them. For example,
@@ -230,13 +231,13 @@ namespace Dallatix.TerrainGeneration
             //Write vertex coordinates to file
             foreach ((var x, var y, var z) in Points)
             {
-                outFile.WriteLine("v " + x.ToString() + " " + y.ToString() + " " + z.ToString());
+                outFile.WriteLine("v " + x.ToString(CultureInfo.InvariantCulture) + " " + y.ToString(CultureInfo.InvariantCulture) + " " + z.ToString(CultureInfo.InvariantCulture));
             }
 
             //Write UV coordinates to file
             foreach ((var x, var y) in TexturePoints)
             {
-                outFile.WriteLine("vt " + x.ToString() + " " + y.ToString());
+                outFile.WriteLine("vt " + x.ToString(CultureInfo.InvariantCulture) + " " + y.ToString(CultureInfo.InvariantCulture));
             }
 
             //Write normal to file (magnitude of 1 anywhere indicates no shading during rendering)

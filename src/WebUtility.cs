@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -27,14 +28,14 @@ namespace Dallatix.TerrainGeneration
         /// <exception cref="ApplicationException"></exception>
         internal static async Task<MemoryStream> DownloadSatelliteImagery((double, double, double, double) boundingBox)
         {
-            // The coordinates are formatted with the current culture's ToString, so the query
-            // values follow the machine's number format.
+            // The coordinates are formatted with the invariant culture, so the query values use '.'
+            // as the decimal point on every machine.
             var uri = CommonUtility.CreateGetRequestURI(Configurations.BaseEndPoint + Configurations.SatelliteImageryResource, new Dictionary<string, string>
             {
-                { "north", boundingBox.Item1.ToString() },
-                { "south", boundingBox.Item2.ToString() },
-                { "east", boundingBox.Item3.ToString() },
-                { "west", boundingBox.Item4.ToString() },
+                { "north", boundingBox.Item1.ToString(CultureInfo.InvariantCulture) },
+                { "south", boundingBox.Item2.ToString(CultureInfo.InvariantCulture) },
+                { "east", boundingBox.Item3.ToString(CultureInfo.InvariantCulture) },
+                { "west", boundingBox.Item4.ToString(CultureInfo.InvariantCulture) },
             });
 
             var response = await client.GetAsync(uri);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -51,6 +52,33 @@ namespace Dallatix.TerrainGeneration.Tests
             Assert.Equal(new[] { "newmtl rastMat", "map_Kd texture.png" }, File.ReadAllLines(Path.Combine(folder, "mesh.mtl")));
             Assert.Equal(mesh.SatelliteImagery.ToArray(), File.ReadAllBytes(Path.Combine(folder, "texture.png")));
             Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public async Task GenerateAndExport_UseDecimalPointsUnderACommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var mesh = await TerrainGenerator.GenerateTerrain("0.010,10.000", "0.014,10.004");
+                Assert.Equal(TerrainApi.Height(0.010, 10.000), mesh.Points[0].z, 1.5);
+
+                mesh.ExportToObj(folder);
+
+                var obj = File.ReadAllLines(Path.Combine(folder, "mesh.obj"));
+                var (x, y, z) = mesh.Points[0];
+                var (u, v) = mesh.TexturePoints[1];
+                Assert.Equal(FormattableString.Invariant($"v {x} {y} {z}"), obj[2]);
+                Assert.Equal(FormattableString.Invariant($"vt {u} {v}"), obj[3 + mesh.Points.Count]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                Directory.Delete(folder, true);
+            }
         }
     }
 }

@@ -8,6 +8,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Net;
 
@@ -80,8 +81,10 @@ namespace Dallatix.TerrainGeneration
             }
             else if (path.EndsWith("/satellite_imagery"))
             {
-                if (double.TryParse(query["north"], out double north) && double.TryParse(query["south"], out double south)
-                    && double.TryParse(query["east"], out double east) && double.TryParse(query["west"], out double west))
+                var number = NumberStyles.Float;
+                var culture = CultureInfo.InvariantCulture;
+                if (double.TryParse(query["north"], number, culture, out double north) && double.TryParse(query["south"], number, culture, out double south)
+                    && double.TryParse(query["east"], number, culture, out double east) && double.TryParse(query["west"], number, culture, out double west))
                 {
                     image = Draw((u, v) => Colour(Height(north - v * (north - south), west + u * (east - west))));
                 }
