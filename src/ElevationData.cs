@@ -109,6 +109,8 @@ namespace Dallatix.TerrainGeneration
             {
                 for (int yvalue = 0; yvalue < numTiles.ymax; yvalue++)
                 {
+                    // A downloaded tile stream is left at its end, so it is rewound before decoding.
+                    rawTileElevationData[xvalue, yvalue].Position = 0;
                     Bitmap tileBitmap = new Bitmap(rawTileElevationData[xvalue, yvalue]);
 
                     // Compute the portion of the tile we need to copy from, in this order: top, bottom, right, left
@@ -129,6 +131,9 @@ namespace Dallatix.TerrainGeneration
                             elevationMatrix[xStartInImage + i, yStartInImage + j] = getElevationFromPixel(pixelValue);
                         }
                     }
+
+                    // Releases the tile's GDI+ handle once its pixels are copied.
+                    tileBitmap.Dispose();
                 }
             }
         }
