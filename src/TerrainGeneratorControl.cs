@@ -590,6 +590,9 @@ namespace Dallatix.TerrainGeneration
         /// </summary>
         private void InitMapClick()
         {
+            // Detached first, so a second click on Select Center before a pick leaves one of each.
+            map.MouseLeftButtonUp -= coordinate_set_MouseLeftButtonUp;
+            map.KeyDown -= mainGrid_KeyDown;
             map.MouseLeftButtonUp += coordinate_set_MouseLeftButtonUp;
             map.KeyDown += mainGrid_KeyDown;
             isExpectingClickOnMap = true;
@@ -871,7 +874,12 @@ namespace Dallatix.TerrainGeneration
 
         private void RegionSizeComboBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            updateRect();
+            // A corner drag selects CUSTOM itself and rebuilds the rect once, at its own zoom, after
+            // it has set the new size.
+            if (!isUpdateingFromDotMove)
+            {
+                updateRect();
+            }
             // updateRect runs first with the new selection. The size text boxes become editable
             // only for CUSTOM.
             IsRegionSizeCustom = regionSizeSelection == eRegionSizes.CUSTOM;
@@ -973,10 +981,10 @@ namespace Dallatix.TerrainGeneration
         /// </summary>
         private void updateCoordinatesFromDots()
         {
-            // Setting rectWidth, rectHeight and centerCoordinateText below raises TextChanged
-            // through the bindings. This flag makes textChanged skip those events, so the rect is
-            // rebuilt only once, by the updateRect call at the end. It must be cleared only after
-            // that call.
+            // Setting regionSizeSelection, rectWidth, rectHeight and centerCoordinateText below
+            // raises SelectionChanged and TextChanged through the bindings. This flag makes their
+            // handlers skip those events, so the rect is rebuilt only once, by the updateRect call
+            // at the end. It must be cleared only after that call.
             isUpdateingFromDotMove = true;
             var cTopLeft = topLeftDot?.GetCenter();
             if(topLeftDot != null)
@@ -1059,10 +1067,12 @@ namespace Dallatix.TerrainGeneration
             generateButtonIsEnabled = false;
             this.isZoomEnabled = false;
 
-            if (centerCoordinateSet)
+            // A center box that no longer holds a coordinate leaves no region until a valid center
+            // is set.
+            var geoCenter = centerCoordinateSet ? GetGeoPointFromText(centerCoordinateText) : null;
+            if (geoCenter != null)
             {
                 this.isZoomEnabled = true;
-                var geoCenter = GetGeoPointFromText(centerCoordinateText);
 
                 double height, width;
                 GetHeightWidthForRect(out height, out width);
@@ -1176,13 +1186,14 @@ namespace Dallatix.TerrainGeneration
         /// <returns></returns>
         private GeoPoint GetGeoPointFromText(string text)
         {
-            // The text must hold two comma-separated numbers, latitude first. Otherwise the
-            // indexing or double.Parse throws; only a failing GeoPoint constructor returns null.
+            // The text must hold two comma-separated numbers, latitude first.
+            // Any other text, or a failing GeoPoint constructor, returns null.
             string[] split = text.Split(new char[] { ',' });
-            string latitude = split[0].Trim();
-            string longitude = split[1].Trim();
-            double lat = double.Parse(latitude);
-            double lon = double.Parse(longitude);
+            double lat, lon;
+            if (split.Length < 2 || !double.TryParse(split[0].Trim(), out lat) || !double.TryParse(split[1].Trim(), out lon))
+            {
+                return null;
+            }
             try
             {
                 return new GeoPoint(lat, lon);
