@@ -17,6 +17,7 @@ using TextBox = System.Windows.Controls.TextBox;
 using System;
 using ToggleButton = System.Windows.Controls.Primitives.ToggleButton;
 using System.Diagnostics;
+using System.Globalization;
 
 namespace Dallatix.TerrainGeneration
 {
@@ -388,7 +389,7 @@ namespace Dallatix.TerrainGeneration
             }
             double val;
             // Unparsable text, such as an empty box mid-edit, leaves the rect unchanged.
-            if (Double.TryParse((sender as TextBox).Text, out val))
+            if (Double.TryParse((sender as TextBox).Text, NumberStyles.Float, CultureInfo.InvariantCulture, out val))
             {
                 updateRect();
             }
@@ -428,8 +429,8 @@ namespace Dallatix.TerrainGeneration
             tilesetNames.Add(CustomTileSource.GetTilesetTitle(CustomTileSource.eTilesets.SATELLITE_TILESET));
 
             if (tgm != null) {
-                rectHeight = $"{tgm.rectHeight}";
-                rectWidth = $"{tgm.rectWidth}";
+                rectHeight = tgm.rectHeight.ToString(CultureInfo.InvariantCulture);
+                rectWidth = tgm.rectWidth.ToString(CultureInfo.InvariantCulture);
 
                 // Both strings come from the same numeric formatting, so a preset is looked for
                 // only when the stored height equals the stored width; otherwise CUSTOM is
@@ -686,8 +687,8 @@ namespace Dallatix.TerrainGeneration
 
             double lon;
             double lat;
-            bool isLonValid = double.TryParse(split[0].Trim(), out lon);
-            bool isLatValid = double.TryParse(split[1].Trim(), out lat);
+            bool isLonValid = double.TryParse(split[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out lon);
+            bool isLatValid = double.TryParse(split[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out lat);
             if (!isLonValid || !isLatValid)
             {
                 setErrorText("Coordinate input not valid.");
@@ -943,8 +944,8 @@ namespace Dallatix.TerrainGeneration
                     {
                         // TryParse writes 0 into a dimension it cannot parse, so a bad entry
                         // yields 0 rather than the default of 1 set above.
-                        bool heightParsed = double.TryParse(this.rectHeight.Trim(), out height);
-                        bool widthParsed = double.TryParse(this.rectWidth.Trim(), out width);
+                        bool heightParsed = double.TryParse(this.rectHeight.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out height);
+                        bool widthParsed = double.TryParse(this.rectWidth.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out width);
                         if (!heightParsed || !widthParsed)
                         {
                             setErrorText("Invalid dimensions.");
@@ -991,21 +992,21 @@ namespace Dallatix.TerrainGeneration
             {
                 // Y is written before X, which is the order GetGeoPointFromText reads back as
                 // latitude, longitude.
-                topLeftCoordinateText = $"{cTopLeft.GetY()}, {cTopLeft.GetX()}";
+                topLeftCoordinateText = FormattableString.Invariant($"{cTopLeft.GetY()}, {cTopLeft.GetX()}");
             }
 
             var cBottomRight = bottomRightDot?.GetCenter();
             if(bottomRightDot != null)
             {
-                bottomRightCoordinateText = $"{cBottomRight.GetY()}, {cBottomRight.GetX()}";
+                bottomRightCoordinateText = FormattableString.Invariant($"{cBottomRight.GetY()}, {cBottomRight.GetX()}");
             }
             regionSizeSelection = eRegionSizes.CUSTOM;
             var mapRect = MapRectangle.FromLeftTopRightBottom(coordinateSystem, GetGeoPointFromText(topLeftCoordinateText), GetGeoPointFromText(bottomRightCoordinateText));
 
             // Three decimals, so a width of 2.34567 shows as "2.346". This text is what
             // textChanged and GetHeightWidthForRect parse later.
-            rectWidth = string.Format("{0:F3}", mapRect.Width);
-            rectHeight = string.Format("{0:F3}", mapRect.Height);
+            rectWidth = string.Format(CultureInfo.InvariantCulture, "{0:F3}", mapRect.Width);
+            rectHeight = string.Format(CultureInfo.InvariantCulture, "{0:F3}", mapRect.Height);
             centerCoordinateText = ((MapRectangle)mapRect).GetCenter().ToString();
 
             // Go through the update process
@@ -1186,11 +1187,11 @@ namespace Dallatix.TerrainGeneration
         /// <returns></returns>
         private GeoPoint GetGeoPointFromText(string text)
         {
-            // The text must hold two comma-separated numbers, latitude first.
+            // The text must hold two comma-separated numbers with decimal points, latitude first.
             // Any other text, or a failing GeoPoint constructor, returns null.
             string[] split = text.Split(new char[] { ',' });
             double lat, lon;
-            if (split.Length < 2 || !double.TryParse(split[0].Trim(), out lat) || !double.TryParse(split[1].Trim(), out lon))
+            if (split.Length < 2 || !double.TryParse(split[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out lat) || !double.TryParse(split[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out lon))
             {
                 return null;
             }
