@@ -99,42 +99,42 @@ namespace Dallatix.TerrainGeneration
         /// <param name="boundingBox">(North, South, East, West)</param>
         /// <param name="zoomLevel">Zoom level in the range of (0,15)</param>
         /// <exception cref="ArgumentException"></exception>
-        public static void ValidateInput((double, double, double, double) boundingBox, int zoomLevel = 15)
+        public static void ValidateInput((double, double, double, double) boundingBox, int zoomLevel = Configurations.maxZoomLevel)
         {
 
             // The accepted zoom range is 0 to 15 inclusive.
             if (zoomLevel < 0) throw new ArgumentException("Invalid zoom level; must be a positive integer");
 
-            if (zoomLevel > 15) throw new ArgumentException($"Currently, zoom levels beyond {15} are not supported. " +
+            if (zoomLevel > Configurations.maxZoomLevel) throw new ArgumentException($"Currently, zoom levels beyond {Configurations.maxZoomLevel} are not supported. " +
                 $"If this changes, please contact administrator to update this setting");
 
             // prevent polar regions, limit at 60N/60S
-            if (boundingBox.Item1 > 60 || boundingBox.Item2 < -60) throw new ArgumentException($"Region selected must be sufficiently away from poles " + 
-                $"(within {60d}°S to {60d}°N)");
+            if (boundingBox.Item1 > Configurations.maxLatitude || boundingBox.Item2 < -Configurations.maxLatitude) throw new ArgumentException($"Region selected must be sufficiently away from poles " + 
+                $"(within {Configurations.maxLatitude}°S to {Configurations.maxLatitude}°N)");
 
             // prevent horizontal lines and points
             var dimensions = CommonUtility.GetDimensions(boundingBox);
             // Each side must be at least 0.1, in the km the message reports. Abs accepts either
             // sign for the values from GetDimensions.
-            if (Math.Abs(dimensions.Item1) < 0.1 || Math.Abs(dimensions.Item2) < 0.1)
+            if (Math.Abs(dimensions.Item1) < Configurations.minWidthHeight || Math.Abs(dimensions.Item2) < Configurations.minWidthHeight)
             {
-                throw new ArgumentException($"Region width/height must be at least {0.1} km");
+                throw new ArgumentException($"Region width/height must be at least {Configurations.minWidthHeight} km");
             }
 
             // max area check
             var area = dimensions.Item1 * dimensions.Item2;
             // For example, 5 x 4 = 20 passes, while 5 x 4.1 = 20.5 is rejected.
-            if (area > 20) throw new ArgumentException($"Region selected exceeds maximum area of {20d} square km");
+            if (area > Configurations.maxAreaInKMSquared) throw new ArgumentException($"Region selected exceeds maximum area of {Configurations.maxAreaInKMSquared} square km");
             // Sides of at least 0.1 alone do not ensure this. For example, 0.1 x 0.5 = 0.05 passes
             // the side check but fails here.
-            if (area < 0.1) throw new ArgumentException($"Region must be at least {0.1} square km");
+            if (area < Configurations.minAreaInKMSquared) throw new ArgumentException($"Region must be at least {Configurations.minAreaInKMSquared} square km");
 
             // max length/width
-            if (dimensions.Item1 > 10 || dimensions.Item2 > 10)
+            if (dimensions.Item1 > Configurations.maxDimensionInKM || dimensions.Item2 > Configurations.maxDimensionInKM)
             {
                 // This can reject regions that pass the area check. For example, 10.5 x 1.5 =
                 // 15.75 is under 20 but has a side over 10.
-                throw new ArgumentException($"Two or more sides of area selected exceeds maximum dimensions of {10d} km");
+                throw new ArgumentException($"Two or more sides of area selected exceeds maximum dimensions of {Configurations.maxDimensionInKM} km");
             }
         }
 
@@ -146,7 +146,7 @@ namespace Dallatix.TerrainGeneration
         /// <param name="secondCoordinate">second comma separated latitude and longitude</param>
         /// <param name="zoomLevel">Zoom level in the range of (0,15)</param>
         /// <returns>The terrain mesh</returns>
-        public static async Task<TerrainMesh> GenerateTerrain(string firstCoordinate, string secondCoordinate, int zoomLevel = 15) =>
+        public static async Task<TerrainMesh> GenerateTerrain(string firstCoordinate, string secondCoordinate, int zoomLevel = Configurations.maxZoomLevel) =>
             await GenerateTerrain(ConvertToBoundingBox(firstCoordinate, secondCoordinate), zoomLevel);
 
 
@@ -156,7 +156,7 @@ namespace Dallatix.TerrainGeneration
         /// <param name="boundingBox">(North, South, East, West)</param>
         /// <param name="zoomLevel">Zoom level in the range of (0,15)</param>
         /// <returns>The terrain mesh</returns>
-        public static async Task<TerrainMesh> GenerateTerrain((double, double, double, double) boundingBox, int zoomLevel = 15)
+        public static async Task<TerrainMesh> GenerateTerrain((double, double, double, double) boundingBox, int zoomLevel = Configurations.maxZoomLevel)
         {
 
 
@@ -169,7 +169,7 @@ namespace Dallatix.TerrainGeneration
 
             var elevationTiles = await WebUtility.DownloadElevationTiles(boundingBox, zoomLevel);
 
-            var elevationData = new ElevationData(elevationTiles, boundingBox, zoomLevel, 256, Configurations.PixelDecoder);
+            var elevationData = new ElevationData(elevationTiles, boundingBox, zoomLevel, Configurations.TileDimension, Configurations.PixelDecoder);
 
             return new TerrainMesh(elevationData, satelliteImageryData);
         }

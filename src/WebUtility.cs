@@ -19,7 +19,7 @@ namespace Dallatix.TerrainGeneration
         static WebUtility()
         {
             client = new HttpClient();
-            client.Timeout = TimeSpan.FromSeconds(30);
+            client.Timeout = TimeSpan.FromSeconds(Configurations.WebRequestTimeoutInSeconds);
         }
 
         static HttpClient client;
