@@ -30,14 +30,13 @@ namespace Dallatix.TerrainGeneration
         internal static double DegToRadians(double deg) => (Math.PI * deg) / 180.0;
 
         /// <summary>
-        /// Tuple elements bind by position, not name: a (top, bottom, right, left) argument puts
-        /// top in left and left in bottom. Width is then the longitude span times cos of the mean
+        /// Takes the box as (N, S, E, W). Width is the longitude span times cos of the mean
         /// latitude, and height is the latitude span, both in km.
         /// </summary>
-        internal static (double, double) GetDimensions((double left, double top, double right, double bottom) boundingBox)
+        internal static (double, double) GetDimensions((double top, double bottom, double right, double left) boundingBox)
         {
-            double width = DegreeLatitudeToKM * (boundingBox.right - boundingBox.bottom) * Math.Cos(DegToRadians(Average(boundingBox.left, boundingBox.top)));
-            double height = DegreeLatitudeToKM * (boundingBox.left - boundingBox.top);
+            double width = DegreeLatitudeToKM * (boundingBox.right - boundingBox.left) * Math.Cos(DegToRadians(Average(boundingBox.top, boundingBox.bottom)));
+            double height = DegreeLatitudeToKM * (boundingBox.top - boundingBox.bottom);
             return (width, height);
         }
 
