@@ -249,7 +249,7 @@ namespace Dallatix.TerrainGeneration
         {
             get
             {
-                return rectHeight_; ;
+                return rectHeight_;
             }
             set
             {
@@ -380,10 +380,10 @@ namespace Dallatix.TerrainGeneration
                 }
             }
         }
-        bool isUpdateingFromDotMove = false;
+        bool isUpdatingFromDotMove = false;
         private void textChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            if (isUpdateingFromDotMove)
+            if (isUpdatingFromDotMove)
             {
                 return;
             }
@@ -532,21 +532,21 @@ namespace Dallatix.TerrainGeneration
             map.MapEditor.MapItemEdited += MapEditor_MapItemEdited;
             // The two red lines at latitude 60 and -60 mark the band that isCoordinateValid
             // enforces.
-            var horlinePoint1 = new MapLine()
+            var northLimitLine = new MapLine()
             {
                 Point1 = new GeoPoint(60, -180),
                 Point2 = new GeoPoint(60, 180),
                 Stroke = new SolidColorBrush { Color = Color.FromArgb(255, 255, 0, 0) }
             };
-            (rectLayer.Data as MapItemStorage).Items.Add(horlinePoint1);
+            (rectLayer.Data as MapItemStorage).Items.Add(northLimitLine);
 
-            var horlinePoint2 = new MapLine()
+            var southLimitLine = new MapLine()
             {
                 Point1 = new GeoPoint(-60, -180),
                 Point2 = new GeoPoint(-60, 180),
                 Stroke = new SolidColorBrush { Color = Color.FromArgb(255, 255, 0, 0) }
             };
-            (rectLayer.Data as MapItemStorage).Items.Add(horlinePoint2);
+            (rectLayer.Data as MapItemStorage).Items.Add(southLimitLine);
 
             // The map fills column 1 across all five rows, beside the control panel in column 0.
             mainGrid.Children.Add(map);
@@ -685,19 +685,18 @@ namespace Dallatix.TerrainGeneration
 
             // Limit as defined here "https://osmlab.github.io/osm-deep-history/#/location/-115.67/56.65"
 
-            double lon;
             double lat;
-            bool isLonValid = double.TryParse(split[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out lon);
-            bool isLatValid = double.TryParse(split[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out lat);
-            if (!isLonValid || !isLatValid)
+            double lon;
+            bool isLatValid = double.TryParse(split[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out lat);
+            bool isLonValid = double.TryParse(split[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out lon);
+            if (!isLatValid || !isLonValid)
             {
                 setErrorText("Coordinate input not valid.");
                 return false;
             }
-            // Only the first value of the pair is range-checked here. It is compared against ±60,
-            // the band drawn by the two red lines in the constructor, and it is the value
-            // GetGeoPointFromText takes as latitude.
-            if (lon > 60 || lon < -60)
+            // Only the latitude, the first value of the pair, is range-checked. It is compared
+            // against ±60, the band drawn by the two red lines in the constructor.
+            if (lat > 60 || lat < -60)
             {
                 setErrorText("Region must be within 60°S to 60°N.");
                 return false;
@@ -773,9 +772,7 @@ namespace Dallatix.TerrainGeneration
                 // until the region is rebuilt.
                 generateButtonIsEnabled = false;
                 this.textPrompt = " ";
-                var sw = new System.Diagnostics.Stopwatch();
-                sw.Start();
-                rectCoordinateObject = rect as MapRectangle;
+                rectCoordinateObject = rect;
                 var pts = rectCoordinateObject.Points;
                 generatedMesh = await TerrainGenerator.GenerateTerrain(pts[0].ToString(), pts[2].ToString(), 15);
                 if (!generatedMesh.IsValid)
@@ -800,7 +797,6 @@ namespace Dallatix.TerrainGeneration
                 {
                     this.textPrompt = " Terrain mesh generated. ";
                 }
-                sw.Stop();
                 generateButtonIsEnabled = true;
                 generateButtonText = "Update Preview";
                 return true;
@@ -877,7 +873,7 @@ namespace Dallatix.TerrainGeneration
         {
             // A corner drag selects CUSTOM itself and rebuilds the rect once, at its own zoom, after
             // it has set the new size.
-            if (!isUpdateingFromDotMove)
+            if (!isUpdatingFromDotMove)
             {
                 updateRect();
             }
@@ -986,7 +982,7 @@ namespace Dallatix.TerrainGeneration
             // raises SelectionChanged and TextChanged through the bindings. This flag makes their
             // handlers skip those events, so the rect is rebuilt only once, by the updateRect call
             // at the end. It must be cleared only after that call.
-            isUpdateingFromDotMove = true;
+            isUpdatingFromDotMove = true;
             var cTopLeft = topLeftDot?.GetCenter();
             if(topLeftDot != null)
             {
@@ -1011,7 +1007,7 @@ namespace Dallatix.TerrainGeneration
 
             // Go through the update process
             updateRect(false);
-            isUpdateingFromDotMove = false;
+            isUpdatingFromDotMove = false;
         }
 
         /// <summary>
@@ -1083,13 +1079,12 @@ namespace Dallatix.TerrainGeneration
                 rect = MapRectangle.CreateByCenter(coordinateSystem, geoCenter, width, height);
 
                 var pts = (rect as ISupportCoordPoints)?.Points;
-                var cTopLeft = GetGeoPointFromText(pts[0].ToString());
-                var bTopLeftCoords = GetGeoPointFromText(pts[0].ToString());
-                var bBottomRightCoords = GetGeoPointFromText(pts[2].ToString());
+                var topLeftCoords = GetGeoPointFromText(pts[0].ToString());
+                var bottomRightCoords = GetGeoPointFromText(pts[2].ToString());
                 // Points[0] and Points[2] serve as opposite corners, top-left and bottom-right.
                 // isRegionSizeValid and createMeshClick pass the same pair.
-                topLeftDot = CreateAndAddDot(bTopLeftCoords);
-                bottomRightDot = CreateAndAddDot(bBottomRightCoords);
+                topLeftDot = CreateAndAddDot(topLeftCoords);
+                bottomRightDot = CreateAndAddDot(bottomRightCoords);
 
                 map.CenterPoint = geoCenter;
                 // Here the zoom is only ever raised to ZOOM_LEVEL, never lowered. A drag passes
