@@ -534,16 +534,16 @@ namespace Dallatix.TerrainGeneration
             // enforces.
             var northLimitLine = new MapLine()
             {
-                Point1 = new GeoPoint(60, -180),
-                Point2 = new GeoPoint(60, 180),
+                Point1 = new GeoPoint(Configurations.maxLatitude, -180),
+                Point2 = new GeoPoint(Configurations.maxLatitude, 180),
                 Stroke = new SolidColorBrush { Color = Color.FromArgb(255, 255, 0, 0) }
             };
             (rectLayer.Data as MapItemStorage).Items.Add(northLimitLine);
 
             var southLimitLine = new MapLine()
             {
-                Point1 = new GeoPoint(-60, -180),
-                Point2 = new GeoPoint(-60, 180),
+                Point1 = new GeoPoint(-Configurations.maxLatitude, -180),
+                Point2 = new GeoPoint(-Configurations.maxLatitude, 180),
                 Stroke = new SolidColorBrush { Color = Color.FromArgb(255, 255, 0, 0) }
             };
             (rectLayer.Data as MapItemStorage).Items.Add(southLimitLine);
@@ -696,7 +696,7 @@ namespace Dallatix.TerrainGeneration
             }
             // Only the latitude, the first value of the pair, is range-checked. It is compared
             // against ±60, the band drawn by the two red lines in the constructor.
-            if (lat > 60 || lat < -60)
+            if (lat > Configurations.maxLatitude || lat < -Configurations.maxLatitude)
             {
                 setErrorText("Region must be within 60°S to 60°N.");
                 return false;
@@ -723,9 +723,9 @@ namespace Dallatix.TerrainGeneration
                 {
                     return false;
                 }
-                // Only ArgumentException is reported as invalid. The 15 here matches the value
+                // Only ArgumentException is reported as invalid. The zoom level matches the one
                 // passed to GenerateTerrain.
-                TerrainGenerator.ValidateInput(TerrainGenerator.ConvertToBoundingBox(pts[0].ToString(), pts[2].ToString()), 15);
+                TerrainGenerator.ValidateInput(TerrainGenerator.ConvertToBoundingBox(pts[0].ToString(), pts[2].ToString()), Configurations.maxZoomLevel);
             }
             catch (ArgumentException e)
             {
@@ -774,7 +774,7 @@ namespace Dallatix.TerrainGeneration
                 this.textPrompt = " ";
                 rectCoordinateObject = rect;
                 var pts = rectCoordinateObject.Points;
-                generatedMesh = await TerrainGenerator.GenerateTerrain(pts[0].ToString(), pts[2].ToString(), 15);
+                generatedMesh = await TerrainGenerator.GenerateTerrain(pts[0].ToString(), pts[2].ToString(), Configurations.maxZoomLevel);
                 if (!generatedMesh.IsValid)
                 {
                     throw new InvalidMeshException("Invalid terrain mesh");
